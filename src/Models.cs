@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 
 namespace pcmedibill
 {
@@ -35,6 +36,56 @@ namespace pcmedibill
         /// Not clamped, so a discount larger than the total gives a negative grand total.
         /// </summary>
         public double GrandTotal => TotalAmount - Discount;
+    }
+
+    /// <summary>
+    /// One line of a bill. Setting Quantity or ItemDiscount recomputes Total with the cart's rule,
+    /// Quantity × Rate × (1 − ItemDiscount / 100); Total set directly keeps the given value.
+    /// </summary>
+    public class BillItem : INotifyPropertyChanged
+    {
+        private int _quantity;
+        private double _itemDiscount;
+        private double _total;
+
+        public int BillItemId { get; set; }
+        public int BillId { get; set; }
+        public int MedicineId { get; set; }
+        public string MedicineName { get; set; } = string.Empty;
+        public double Rate { get; set; }
+
+        public int Quantity
+        {
+            get => _quantity;
+            set { _quantity = value; OnPropertyChanged(nameof(Quantity)); RecalculateTotal(); }
+        }
+
+        public double ItemDiscount
+        {
+            get => _itemDiscount;
+            set { _itemDiscount = value; OnPropertyChanged(nameof(ItemDiscount)); RecalculateTotal(); }
+        }
+
+        public double Total
+        {
+            get => _total;
+            set { _total = value; OnPropertyChanged(nameof(Total)); }
+        }
+
+        public event PropertyChangedEventHandler? PropertyChanged;
+
+        private void RecalculateTotal() => Total = Quantity * Rate * (1 - ItemDiscount / 100.0);
+
+        private void OnPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+    }
+
+    public class OrderItem
+    {
+        public int OrderId { get; set; }
+        public string MedicineName { get; set; } = string.Empty;
+        public int Quantity { get; set; }
+        public DateTime OrderDate { get; set; }
+        public string Status { get; set; } = "Pending";
     }
 
     public class AppSettings
