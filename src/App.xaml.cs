@@ -9,25 +9,27 @@ namespace pcmedibill
     {
         /// <summary>
         /// Fonts, database and licence come first; the main window opens only once the licence
-        /// check has passed.
+        /// check has passed, or the activation window has accepted a key.
         /// </summary>
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
+            // The activation dialog may open and close before the main window exists.
+            ShutdownMode = ShutdownMode.OnExplicitShutdown;
 
             // PDFsharp 6 needs a resolver before any PDF is drawn.
             GlobalFontSettings.FontResolver = new SimpleFontResolver();
             DatabaseHelper.InitializeDatabase();
 
-            if (!LicenseManager.VerifyLicense(out string error))
+            if (!LicenseManager.VerifyLicense(out string error) && new ActivationWindow(error).ShowDialog() != true)
             {
-                MessageBox.Show(error, "MediBill", MessageBoxButton.OK, MessageBoxImage.Error);
                 Shutdown();
                 return;
             }
 
             var window = new MainWindow();
             MainWindow = window;
+            ShutdownMode = ShutdownMode.OnMainWindowClose;
             window.Show();
         }
 
