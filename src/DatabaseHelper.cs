@@ -507,12 +507,12 @@ namespace pcmedibill
         {
             var bills = GetBills(start, end);
             var sb = new System.Text.StringBuilder();
-            // Text fields are quoted. Amounts are written with N2, so they always have two
-            // decimals and use the current culture's separators.
+            // Text fields are quoted. Amounts are written with F2 in the invariant culture, so
+            // they always have two decimals, a '.' point and no group separator.
             sb.AppendLine("Bill Number,Date,Customer,Subtotal,Discount,Grand Total");
             foreach (var b in bills)
             {
-                sb.AppendLine($"\"{b.BillNumber}\",\"{b.DisplayDate}\",\"{b.CustomerName}\",{b.TotalAmount:N2},{b.Discount:N2},{b.GrandTotal:N2}");
+                sb.AppendLine(FormattableString.Invariant($"\"{b.BillNumber}\",\"{b.DisplayDate}\",\"{b.CustomerName}\",{b.TotalAmount:F2},{b.Discount:F2},{b.GrandTotal:F2}"));
             }
             return sb.ToString();
         }
