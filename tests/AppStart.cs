@@ -17,8 +17,23 @@ namespace pcmedibill.Tests
 
         protected AppStart()
         {
+            StartFresh();
+        }
+
+        protected static void StartFresh()
+        {
+            DeleteDatabase();
+            Start();
+        }
+
+        protected static void DeleteDatabase()
+        {
             SqliteConnection.ClearAllPools();
             File.Delete(DbPath);
+        }
+
+        protected static void Start()
+        {
             DatabaseHelper.InitializeDatabase();
             Assert.True(LicenseManager.VerifyLicense(out string error), error);
         }

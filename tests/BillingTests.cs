@@ -48,5 +48,20 @@ namespace pcmedibill.Tests
             Assert.Equal(10, lines[1].ItemDiscount, 6);
             Assert.Equal(45, lines[1].Total, 6);
         }
+
+        /// <summary>The billing search box and the cart row's total as the grid edits it.</summary>
+        [Fact]
+        public void Search_AndItemTotalRule()
+        {
+            Assert.Equal(new[] { "Paracetamol 650mg" }, DatabaseHelper.GetMedicines("cETAMol").Select(m => m.MedicineName));
+            Assert.Equal(7, DatabaseHelper.GetMedicines("  ").Count);
+            Assert.Empty(DatabaseHelper.GetMedicines("Aspirin"));
+
+            var item = new BillItem { Quantity = 2, Rate = 38, ItemDiscount = 0, Total = 76 };
+            item.Quantity = 5;
+            item.ItemDiscount = 12.5;
+            // BtnAddToCart_Click: qty × rate × (1 − disc / 100).
+            Assert.Equal(5 * 38 * (1 - 12.5 / 100.0), item.Total, 9);
+        }
     }
 }

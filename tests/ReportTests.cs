@@ -38,5 +38,24 @@ namespace pcmedibill.Tests
                 CultureInfo.CurrentCulture = culture;
             }
         }
+
+        /// <summary>BtnReportFilter_Click's range (end day + 1 day − 1 s), newest first, and its CSV export.</summary>
+        [Fact]
+        public void GetBills_ByDateRange()
+        {
+            var start = new DateTime(2026, 3, 4);
+            var endDay = new DateTime(2026, 3, 5);
+            SaveBill(start.AddSeconds(-1), 10, 0);
+            int first = SaveBill(start, 20, 0);
+            int last = SaveBill(endDay.AddHours(23).AddMinutes(59), 30, 0);
+            SaveBill(endDay.AddDays(1).AddHours(8), 40, 0);
+
+            var end = endDay.AddDays(1).AddSeconds(-1);
+            Assert.Equal(new[] { last, first }, DatabaseHelper.GetBills(start, end).Select(b => b.BillId));
+
+            string[] lines = DatabaseHelper.ExportBillsToCsv(start, end).Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal("Bill Number,Date,Customer,Subtotal,Discount,Grand Total", lines[0]);
+            Assert.Equal(new[] { $"\"BILL-{last:D4}\"", $"\"BILL-{first:D4}\"" }, lines.Skip(1).Select(l => l.Split(',')[0]));
+        }
     }
 }
