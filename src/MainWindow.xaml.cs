@@ -92,7 +92,8 @@ namespace pcmedibill
             if (medicinePopup.IsOpen)
             {
                 var dep = e.OriginalSource as DependencyObject;
-                bool insidePopup = IsDescendant(medicinePopup, dep);
+                // The popup's content is a visual tree of its own, under its child, not the popup.
+                bool insidePopup = IsDescendant(medicinePopup.Child, dep);
                 bool insideSearch = IsDescendant(txtMedicineSearch, dep);
 
                 if (!insidePopup && !insideSearch)
