@@ -844,8 +844,8 @@ namespace pcmedibill
                 _editingMedicineId = med.Id;
                 txtMedFormTitle.Text = "Edit Medicine";
                 txtMedName.Text = med.MedicineName;
-                txtMedMRP.Text = med.MRP.ToString("N2", CultureInfo.InvariantCulture);
-                txtMedSaleRate.Text = med.SaleRate.ToString("N2", CultureInfo.InvariantCulture);
+                txtMedMRP.Text = med.MRP.ToString("F2", CultureInfo.InvariantCulture);
+                txtMedSaleRate.Text = med.SaleRate.ToString("F2", CultureInfo.InvariantCulture);
                 btnCancelEdit.Visibility = Visibility.Visible;
             }
         }
