@@ -161,6 +161,13 @@ namespace pcmedibill
                                 using (var cmdCopy = new SqliteCommand(copyCmd, connection))
                                     cmdCopy.ExecuteNonQuery();
 
+                                // Clean up duplicates in Medicines table: keep only oldest instance per lowercase trimmed name
+                                // It runs with the merge alone, so medicines that the user adds
+                                // are never removed.
+                                string cleanupDuplicates = "DELETE FROM Medicines WHERE Id NOT IN (SELECT MIN(Id) FROM Medicines GROUP BY TRIM(LOWER(MedicineName)));";
+                                using (var cmdClean = new SqliteCommand(cleanupDuplicates, connection))
+                                    cmdClean.ExecuteNonQuery();
+
                                 using (var cmdDetach = new SqliteCommand("DETACH DATABASE tempDb;", connection))
                                     cmdDetach.ExecuteNonQuery();
 
@@ -201,11 +208,6 @@ namespace pcmedibill
                     using (var cmd4 = new SqliteCommand(seedMedicines, connection))
                         cmd4.ExecuteNonQuery();
                 }
-
-                // Clean up duplicates in Medicines table: keep only oldest instance per lowercase trimmed name
-                string cleanupDuplicates = "DELETE FROM Medicines WHERE Id NOT IN (SELECT MIN(Id) FROM Medicines GROUP BY TRIM(LOWER(MedicineName)));";
-                using (var cmdClean = new SqliteCommand(cleanupDuplicates, connection))
-                    cmdClean.ExecuteNonQuery();
             }
         }
 
@@ -307,8 +309,8 @@ namespace pcmedibill
             using (var connection = new SqliteConnection(GetConnectionString()))
             {
                 connection.Open();
-                // BillItems rows that reference this Id are kept, but they drop out of
-                // GetBillItems because of its join.
+                // BillItems rows that reference this Id are kept, and GetBillItems still returns
+                // them, with an empty name.
                 using (var cmd = new SqliteCommand("DELETE FROM Medicines WHERE Id = @id;", connection))
                 {
                     cmd.Parameters.AddWithValue("@id", id);
@@ -439,11 +441,11 @@ namespace pcmedibill
             using (var connection = new SqliteConnection(GetConnectionString()))
             {
                 connection.Open();
-                // The inner join drops lines whose medicine row no longer exists.
+                // The left join keeps lines whose medicine row no longer exists; their name is empty.
                 string query = @"
                     SELECT bi.BillItemId, bi.BillId, bi.MedicineId, m.MedicineName, bi.Quantity, bi.Rate, bi.ItemDiscount, bi.Total
                     FROM BillItems bi
-                    JOIN Medicines m ON bi.MedicineId = m.Id
+                    LEFT JOIN Medicines m ON bi.MedicineId = m.Id
                     WHERE bi.BillId = @billId;";
 
                 using (var cmd = new SqliteCommand(query, connection))
@@ -458,7 +460,7 @@ namespace pcmedibill
                                 BillItemId = reader.GetInt32(0),
                                 BillId = reader.GetInt32(1),
                                 MedicineId = reader.GetInt32(2),
-                                MedicineName = reader.GetString(3),
+                                MedicineName = reader.IsDBNull(3) ? string.Empty : reader.GetString(3),
                                 Quantity = reader.GetInt32(4),
                                 Rate = reader.GetDouble(5),
                                 ItemDiscount = reader.GetDouble(6),

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
@@ -18,9 +20,14 @@ namespace pcmedibill.Tests
             var edited = Assert.Single(DatabaseHelper.GetMedicines("Azithro"));
             Assert.Equal((added.Id, "Azithromycin 250mg", 80.0, 70.0), (edited.Id, edited.MedicineName, edited.MRP, edited.SaleRate));
 
+            var line = new BillItem { MedicineId = added.Id, Quantity = 2, Rate = 70, Total = 140 };
+            int billId = DatabaseHelper.SaveBill(new Bill { BillDate = DateTime.Now, TotalAmount = 140 }, new List<BillItem> { line });
+
             DatabaseHelper.DeleteMedicine(added.Id);
             Assert.Empty(DatabaseHelper.GetMedicines("Azithro"));
             Assert.Equal(7, DatabaseHelper.GetMedicines().Count);
+            // A bill keeps its line after the medicine on it is deleted.
+            Assert.Equal(140, Assert.Single(DatabaseHelper.GetBillItems(billId)).Total);
         }
     }
 }

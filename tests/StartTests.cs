@@ -23,8 +23,15 @@ namespace pcmedibill.Tests
             Assert.Subset(tables.ToHashSet(), new HashSet<string> { "Medicines", "Bills", "BillItems", "Settings", "OrderList" });
             Assert.Equal(7, DatabaseHelper.GetMedicines().Count);
 
+            // A medicine named as a catalogue one but for case, billed, outlives the next start.
+            DatabaseHelper.SaveMedicine(new Medicine { MedicineName = "PARACETAMOL 650MG", MRP = 32, SaleRate = 27 });
+            var variant = Assert.Single(DatabaseHelper.GetMedicines(), m => m.MedicineName == "PARACETAMOL 650MG");
+            var line = new BillItem { MedicineId = variant.Id, Quantity = 1, Rate = 27, Total = 27 };
+            int billId = DatabaseHelper.SaveBill(new Bill { BillDate = DateTime.Now, TotalAmount = 27 }, new List<BillItem> { line });
+
             DatabaseHelper.InitializeDatabase();
-            Assert.Equal(7, DatabaseHelper.GetMedicines().Count);
+            Assert.Equal(8, DatabaseHelper.GetMedicines().Count);
+            Assert.Equal("PARACETAMOL 650MG", Assert.Single(DatabaseHelper.GetBillItems(billId)).MedicineName);
         }
 
         /// <summary>App.OnStartup on a database from before the discount, customer and 'T'-date changes.</summary>
