@@ -61,7 +61,8 @@ namespace pcmedibill
                     PdfPage page = document.AddPage();
                     page.Size = PdfSharp.PageSize.A4;
 
-                    using (XGraphics gfx = XGraphics.FromPdfPage(page))
+                    // Not a using block: a long bill moves gfx on to each new page.
+                    XGraphics gfx = XGraphics.FromPdfPage(page);
                     {
                         double margin = 40;
                         // This is the usable width between the two 40-point margins; on A4, 595 -
@@ -173,6 +174,25 @@ namespace pcmedibill
                         XPen tableLinePen = new XPen(XColor.FromArgb(226, 232, 240), 0.6);
                         foreach (var item in items)
                         {
+                            // A row that would leave no room for the totals (up to 80 points)
+                            // above the footer goes on a new page, under a redrawn header row.
+                            if (y + 20 > (double)page.Height - margin - 120)
+                            {
+                                page = document.AddPage();
+                                page.Size = PdfSharp.PageSize.A4;
+                                gfx = XGraphics.FromPdfPage(page);
+                                y = margin;
+
+                                gfx.DrawRectangle(new XPen(XColor.FromArgb(203, 213, 225), 0.8), tableHeaderBrush, margin, y, width, 20);
+                                gfx.DrawString("S.No", fontTableHeader, XBrushes.Black, margin + 8, y + 14);
+                                gfx.DrawString("Medicine Description", fontTableHeader, XBrushes.Black, margin + 45, y + 14);
+                                gfx.DrawString("Rate (₹)", fontTableHeader, XBrushes.Black, margin + width * 0.50, y + 14);
+                                gfx.DrawString("Qty", fontTableHeader, XBrushes.Black, margin + width * 0.68, y + 14);
+                                gfx.DrawString("Disc %", fontTableHeader, XBrushes.Black, margin + width * 0.78, y + 14);
+                                gfx.DrawString("Total (₹)", fontTableHeader, XBrushes.Black, margin + width * 0.90, y + 14);
+                                y += 20;
+                            }
+
                             gfx.DrawLine(tableLinePen, margin, y, margin + width, y);
                             
                             gfx.DrawString(sr.ToString(), fontTableRow, XBrushes.Black, margin + 8, y + 14);
@@ -225,8 +245,7 @@ namespace pcmedibill
                         gfx.DrawString("For " + settings.ShopName, fontFieldLabel, XBrushes.Black, margin + width * 0.70, footerY + 14);
                         gfx.DrawString("Authorized Signatory", fontShopInfo, XBrushes.Black, margin + width * 0.70, footerY + 38);
 
-                        // Save is called inside the graphics using block, so drawing on the page
-                        // is finished before the document is written.
+                        // Save is called once the last page, with the totals and footer, is drawn.
                         document.Save(filePath);
                     }
                 }
