@@ -252,12 +252,12 @@ namespace pcmedibill
         }
 
         /// <summary>
-        /// Uses the item that is already selected, so this fires on the press that follows a
-        /// selection.
+        /// Picks the medicine under the pointer, on a press that follows a selection; the first
+        /// press only selects.
         /// </summary>
         private void LstMedicinePopup_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (lstMedicinePopup.SelectedItem is Medicine med)
+            if (lstMedicinePopup.SelectedItem != null && (e.OriginalSource as FrameworkElement)?.DataContext is Medicine med)
             {
                 e.Handled = true;
                 SelectMedicineFromPopup(med);
