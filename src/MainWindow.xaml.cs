@@ -332,9 +332,14 @@ namespace pcmedibill
             double itemDisc = 0;
             if (!string.IsNullOrWhiteSpace(txtItemDiscount.Text))
             {
-                // An unparsable discount leaves itemDisc at 0. A value over 100 is not capped
-                // here.
+                // An unparsable discount leaves itemDisc at 0. A value over 100 is refused below,
+                // as the grid's Disc % edit refuses it.
                 double.TryParse(txtItemDiscount.Text, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out itemDisc);
+            }
+            if (itemDisc > 100)
+            {
+                ShowToast("⚠ Please enter a discount between 0 and 100.");
+                return;
             }
 
             // Example: qty 3 × rate 10 at 10% discount gives 3 × 10 × 0.9 = 27.
