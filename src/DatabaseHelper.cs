@@ -509,12 +509,13 @@ namespace pcmedibill
         {
             var bills = GetBills(start, end);
             var sb = new System.Text.StringBuilder();
-            // Text fields are quoted. Amounts are written with F2 in the invariant culture, so
-            // they always have two decimals, a '.' point and no group separator.
+            // Text fields are quoted, with inner quotes doubled. Amounts are written with F2 in the
+            // invariant culture, so they always have two decimals, a '.' point and no group
+            // separator.
             sb.AppendLine("Bill Number,Date,Customer,Subtotal,Discount,Grand Total");
             foreach (var b in bills)
             {
-                sb.AppendLine(FormattableString.Invariant($"\"{b.BillNumber}\",\"{b.DisplayDate}\",\"{b.CustomerName}\",{b.TotalAmount:F2},{b.Discount:F2},{b.GrandTotal:F2}"));
+                sb.AppendLine(FormattableString.Invariant($"\"{b.BillNumber}\",\"{b.DisplayDate}\",\"{b.CustomerName.Replace("\"", "\"\"")}\",{b.TotalAmount:F2},{b.Discount:F2},{b.GrandTotal:F2}"));
             }
             return sb.ToString();
         }

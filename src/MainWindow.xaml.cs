@@ -1263,8 +1263,9 @@ namespace pcmedibill
                         int sno = 1;
                         foreach (var order in orders)
                         {
-                            // Names containing a comma are quoted so they stay in one CSV column.
-                            string safeName = order.MedicineName.Contains(",") ? "\"" + order.MedicineName + "\"" : order.MedicineName;
+                            // Names containing a comma or a quote are quoted, inner quotes doubled, so
+                            // they stay in one CSV column.
+                            string safeName = order.MedicineName.Contains(",") || order.MedicineName.Contains("\"") ? "\"" + order.MedicineName.Replace("\"", "\"\"") + "\"" : order.MedicineName;
                             // Dates are written as yyyy-MM-dd and rows are numbered from 1.
                             sw.WriteLine($"{sno},{order.OrderDate:yyyy-MM-dd},{safeName},{order.Quantity}");
                             sno++;
