@@ -161,7 +161,7 @@ namespace pcmedibill
                                 using (var cmdCopy = new SqliteCommand(copyCmd, connection))
                                     cmdCopy.ExecuteNonQuery();
 
-                                // Clean up duplicates in Medicines table: keep only oldest instance per lowercase trimmed name
+                                // Clean up duplicates in Medicines table: keep only oldest instance per lowercase trimmed name.
                                 // It runs with the merge alone, so medicines that the user adds
                                 // are never removed.
                                 string cleanupDuplicates = "DELETE FROM Medicines WHERE Id NOT IN (SELECT MIN(Id) FROM Medicines GROUP BY TRIM(LOWER(MedicineName)));";
