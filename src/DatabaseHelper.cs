@@ -83,17 +83,17 @@ namespace pcmedibill
                         Value TEXT NOT NULL
                     );";
 
-                using (var cmd1 = new SqliteCommand(createMedicinesTable, connection))
-                    cmd1.ExecuteNonQuery();
+                using (var cmdMedicines = new SqliteCommand(createMedicinesTable, connection))
+                    cmdMedicines.ExecuteNonQuery();
 
-                using (var cmd2 = new SqliteCommand(createBillsTable, connection))
-                    cmd2.ExecuteNonQuery();
+                using (var cmdBills = new SqliteCommand(createBillsTable, connection))
+                    cmdBills.ExecuteNonQuery();
 
-                using (var cmd3 = new SqliteCommand(createBillItemsTable, connection))
-                    cmd3.ExecuteNonQuery();
+                using (var cmdBillItems = new SqliteCommand(createBillItemsTable, connection))
+                    cmdBillItems.ExecuteNonQuery();
 
-                using (var cmd4 = new SqliteCommand(createSettingsTable, connection))
-                    cmd4.ExecuteNonQuery();
+                using (var cmdSettings = new SqliteCommand(createSettingsTable, connection))
+                    cmdSettings.ExecuteNonQuery();
 
                 // Create OrderList table for medicines that need to be ordered
                 string createOrderListTable = @"
@@ -104,8 +104,8 @@ namespace pcmedibill
                         OrderDate TEXT NOT NULL,
                         Status TEXT NOT NULL DEFAULT 'Pending'
                     );";
-                using (var cmd5 = new SqliteCommand(createOrderListTable, connection))
-                    cmd5.ExecuteNonQuery();
+                using (var cmdOrderList = new SqliteCommand(createOrderListTable, connection))
+                    cmdOrderList.ExecuteNonQuery();
 
                 // CREATE TABLE IF NOT EXISTS leaves older tables unchanged, so columns added later
                 // have to be added here. On a fresh database these calls find the column already
@@ -205,8 +205,8 @@ namespace pcmedibill
                         ('Pantoprazole 40mg', 90.0, 75.0),
                         ('Metformin 500mg', 60.0, 48.0),
                         ('Atorvastatin 10mg', 110.0, 88.0);";
-                    using (var cmd4 = new SqliteCommand(seedMedicines, connection))
-                        cmd4.ExecuteNonQuery();
+                    using (var cmdSeed = new SqliteCommand(seedMedicines, connection))
+                        cmdSeed.ExecuteNonQuery();
                 }
             }
         }
