@@ -958,9 +958,8 @@ namespace pcmedibill
             var yest = DateTime.Today.AddDays(-1);
             dpReportStart.SelectedDate = yest;
             dpReportEnd.SelectedDate = yest;
-            var start = yest;
             var end = yest.AddDays(1).AddSeconds(-1);
-            LoadReport(start, end);
+            LoadReport(yest, end);
         }
 
         private void BtnReportLast7_Click(object sender, RoutedEventArgs e)
@@ -1123,8 +1122,7 @@ namespace pcmedibill
         // ──────────────────────────────────────────────
         private void LoadOrders()
         {
-            var orders = DatabaseHelper.GetPendingOrders();
-            dgOrders.ItemsSource = orders;
+            dgOrders.ItemsSource = DatabaseHelper.GetPendingOrders();
         }
 
         private void BtnAddOrder_Click(object sender, RoutedEventArgs e)
