@@ -210,21 +210,19 @@ namespace pcmedibill
                         y += 15;
 
                         // 5. Totals Section
-                        double itemsMrpTotal = items.Sum(i => i.Total);
-                        double billFlatDiscount = bill.Discount;
-                        double finalTotal = bill.GrandTotal;
+                        double itemsTotal = items.Sum(i => i.Total);
 
                         double totalsLabelX = margin + width * 0.55;
                         gfx.DrawString("Subtotal (MRP)", fontTableFooter, XBrushes.Black, totalsLabelX, y + 14);
-                        gfx.DrawString("₹" + itemsMrpTotal.ToString("N2"), fontTableRow, XBrushes.Black, totalsLabelX + 130, y + 14);
+                        gfx.DrawString("₹" + itemsTotal.ToString("N2"), fontTableRow, XBrushes.Black, totalsLabelX + 130, y + 14);
                         y += 16;
 
                         // The discount line and its 16-point step appear only for a positive
                         // discount, so the position of every line below it depends on this check.
-                        if (billFlatDiscount > 0)
+                        if (bill.Discount > 0)
                         {
                             gfx.DrawString("Flat Invoice Disc", fontTableFooter, XBrushes.Black, totalsLabelX, y + 14);
-                            gfx.DrawString("- ₹" + billFlatDiscount.ToString("N2"), fontTableRow, XBrushes.Black, totalsLabelX + 130, y + 14);
+                            gfx.DrawString("- ₹" + bill.Discount.ToString("N2"), fontTableRow, XBrushes.Black, totalsLabelX + 130, y + 14);
                             y += 16;
                         }
 
@@ -232,7 +230,7 @@ namespace pcmedibill
                         y += 12;
 
                         gfx.DrawString("NET PAYABLE", fontTableTotal, XBrushes.Black, totalsLabelX, y + 14);
-                        gfx.DrawString("₹" + finalTotal.ToString("N2"), fontTableTotal, XBrushes.Black, totalsLabelX + 130, y + 14);
+                        gfx.DrawString("₹" + bill.GrandTotal.ToString("N2"), fontTableTotal, XBrushes.Black, totalsLabelX + 130, y + 14);
 
                         // 6. Footer
                         double footerY = (double)page.Height - margin - 40;
