@@ -156,18 +156,23 @@ namespace pcmedibill
 
                         // 3. Table Header Row
                         XSolidBrush tableHeaderBrush = new XSolidBrush(XColor.FromArgb(237, 244, 252));
-                        gfx.DrawRectangle(new XPen(XColor.FromArgb(203, 213, 225), 0.8), tableHeaderBrush, margin, y, width, 20);
-                        
-                        gfx.DrawString("S.No", fontTableHeader, XBrushes.Black, margin + 8, y + 14);
-                        gfx.DrawString("Medicine Description", fontTableHeader, XBrushes.Black, margin + 45, y + 14);
-                        // Column starts are fractions of the width. The Total column at 0.90
-                        // leaves about 50 points before the right edge, so large amounts can run
-                        // past the table.
-                        gfx.DrawString("Rate (₹)", fontTableHeader, XBrushes.Black, margin + width * 0.50, y + 14);
-                        gfx.DrawString("Qty", fontTableHeader, XBrushes.Black, margin + width * 0.68, y + 14);
-                        gfx.DrawString("Disc %", fontTableHeader, XBrushes.Black, margin + width * 0.78, y + 14);
-                        gfx.DrawString("Total (₹)", fontTableHeader, XBrushes.Black, margin + width * 0.90, y + 14);
-                        y += 20;
+                        // Drawn here and again at the top of each new page.
+                        void DrawTableHeader()
+                        {
+                            gfx.DrawRectangle(new XPen(XColor.FromArgb(203, 213, 225), 0.8), tableHeaderBrush, margin, y, width, 20);
+
+                            gfx.DrawString("S.No", fontTableHeader, XBrushes.Black, margin + 8, y + 14);
+                            gfx.DrawString("Medicine Description", fontTableHeader, XBrushes.Black, margin + 45, y + 14);
+                            // Column starts are fractions of the width. The Total column at 0.90
+                            // leaves about 50 points before the right edge, so large amounts can run
+                            // past the table.
+                            gfx.DrawString("Rate (₹)", fontTableHeader, XBrushes.Black, margin + width * 0.50, y + 14);
+                            gfx.DrawString("Qty", fontTableHeader, XBrushes.Black, margin + width * 0.68, y + 14);
+                            gfx.DrawString("Disc %", fontTableHeader, XBrushes.Black, margin + width * 0.78, y + 14);
+                            gfx.DrawString("Total (₹)", fontTableHeader, XBrushes.Black, margin + width * 0.90, y + 14);
+                            y += 20;
+                        }
+                        DrawTableHeader();
 
                         // 4. Table Items
                         int sr = 1;
@@ -182,15 +187,7 @@ namespace pcmedibill
                                 page.Size = PdfSharp.PageSize.A4;
                                 gfx = XGraphics.FromPdfPage(page);
                                 y = margin;
-
-                                gfx.DrawRectangle(new XPen(XColor.FromArgb(203, 213, 225), 0.8), tableHeaderBrush, margin, y, width, 20);
-                                gfx.DrawString("S.No", fontTableHeader, XBrushes.Black, margin + 8, y + 14);
-                                gfx.DrawString("Medicine Description", fontTableHeader, XBrushes.Black, margin + 45, y + 14);
-                                gfx.DrawString("Rate (₹)", fontTableHeader, XBrushes.Black, margin + width * 0.50, y + 14);
-                                gfx.DrawString("Qty", fontTableHeader, XBrushes.Black, margin + width * 0.68, y + 14);
-                                gfx.DrawString("Disc %", fontTableHeader, XBrushes.Black, margin + width * 0.78, y + 14);
-                                gfx.DrawString("Total (₹)", fontTableHeader, XBrushes.Black, margin + width * 0.90, y + 14);
-                                y += 20;
+                                DrawTableHeader();
                             }
 
                             gfx.DrawLine(tableLinePen, margin, y, margin + width, y);
